@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Proxies;
+using System.Security.Principal;
+
+ 
+namespace RemotingExample.Security
+{
+	public class ClientChannelSink : BaseChannelObjectWithProperties, IClientChannelSink 
+	{
+		private string _url = null;
+		private IClientChannelSink _nextSink = null;
+
+        public ClientChannelSink(string url, IClientChannelSink nextSink)
+		{
+            _url = url;
+			_nextSink = nextSink;
+		}
+
+		public ClientChannelSink(IChannelSender channel, string url, 
+			object remoteChannelData, IClientChannelSink nextSink)
+		{
+			_nextSink = nextSink;
+		}
+
+		#region IClientChannelSink Members
+
+		public void ProcessMessage (IMessage msg, 
+			ITransportHeaders requestHeaders, 
+			Stream requestStream,
+			out ITransportHeaders responseHeaders, 
+			out Stream responseStream) 
+		{
+            responseHeaders = null;
+            responseStream = null;
+
+            //Get security context from Call Context
+            ClientSecurityContext context = ClientSecurityContext.Current;
+            if (context != null)
+            {
+                AuthenticationStates authState = context.AuthState;
+                switch(authState)
+                {
+                    case AuthenticationStates.Authenticated :
+                    {
+                        //set message  headers
+                        string sid = context.SessionID;
+                        if((sid == null) || (sid.Length == 0))
+                            throw new System.Security.SecurityException("SessionID must be set!");
+                        requestHeaders["SID_Header"] = context.SessionID;
+                        break;
+                    }
+                    default:
+                    {
+                        //SecurityContext is initialized with Username and password
+                        //It was not authenticated yet.
+                        requestHeaders["UserNameHeader"] = context.Login;
+                        requestHeaders["PasswordHeader"] = context.Password;
+                        context.ClearPassword();
+                        break;
+                    }
+                }
+            }
+
+            _nextSink.ProcessMessage(msg, requestHeaders, 
+				requestStream, out responseHeaders, out responseStream);
+
+            AuthenticationStates authState_ = AuthenticationStates.NotAuthenticated;
+            string authStateHeader = (string)responseHeaders["AuthStateHeader"];
+            if(authStateHeader != null)
+                authState_ = (AuthenticationStates)Enum.Parse(typeof(AuthenticationStates), authStateHeader, true);
+            switch(authState_)
+            {
+                case AuthenticationStates.Authenticated :
+                {
+                    if(context.AuthState != AuthenticationStates.Authenticated)
+                    {
+                        //Sign-in successfull.
+                        //Obtain sender's principal.
+                        string rolesString = responseHeaders["RolesHeader"].ToString();
+                        string [] roles = rolesString.Split(',');
+                        IIdentity identity = new GenericIdentity(ClientSecurityContext.Current.Login);
+                        IPrincipal principal = new GenericPrincipal(identity, roles);
+
+                        //Update context
+                        context.SetAuthState(AuthenticationStates.Authenticated);
+                        context.SetPrincipal(principal);
+                        context.SetSessionID(responseHeaders["SID_Header"].ToString());
+
+                        //Add this context to SecurityContextContainer
+                        SecurityContextContainer container = SecurityContextContainer.GetInstance();
+                        container[context.SessionID] = context;
+                    }
+                    break;
+                }
+                default:
+                {
+                    return;
+                }
+            }
+        }
+
+        public void AsyncProcessRequest(IClientChannelSinkStack sinkStack, IMessage msg, 
+			ITransportHeaders headers, Stream stream)
+		{
+			sinkStack.Push(this, null);
+			_nextSink.AsyncProcessRequest(sinkStack, msg, headers, stream);
+		}
+
+		public void AsyncProcessResponse(IClientResponseChannelSinkStack sinkStack, 
+			Object state, ITransportHeaders headers, Stream stream)
+		{
+			sinkStack.AsyncProcessResponse(headers, stream);
+		}
+
+		public Stream GetRequestStream (IMessage msg, ITransportHeaders headers) 
+		{
+			return null;
+		}
+
+		public IClientChannelSink NextChannelSink
+		{
+			get { return _nextSink; }
+		}
+
+		#endregion
+	}
+}
