@@ -45,7 +45,7 @@ namespace RemotingExample.Security
 				// this is the first call by the client
 				string login = (string)requestHeaders["UserNameHeader"];
 				string password = (string)requestHeaders["PasswordHeader"];
-				AuthenticationStates authState = AuthenticationStates.Failed;
+				AuthenticationStates authState = AuthenticationStates.NotAuthenticated;
 
 				// decide based on the username and the password
 				// if this if the first call by this user
@@ -54,13 +54,13 @@ namespace RemotingExample.Security
 					// dtermine the user role
 					string roles;
 					authState = Authenticate(login, password, out roles);
-					if (authState == AuthenticationStates.Success)
+					if (authState == AuthenticationStates.Authenticated)
 					{
 						// if he is an authenticated user then associate
 						// a context with him so that we can search based on the ID
 						// on the next call
 						context = new ServerSecurityContext(login,roles);
-						context.SetAuthState(AuthenticationStates.Success);
+						context.SetAuthState(AuthenticationStates.Authenticated);
 						SecurityContextContainer.GetInstance()[context.SessionID] = context;
 					}
 					else
@@ -103,14 +103,14 @@ namespace RemotingExample.Security
 
 			// build the repsonse headers
 			// get the result of the login call
-			AuthenticationStates authResult = AuthenticationStates.Failed;
+			AuthenticationStates authResult = AuthenticationStates.NotAuthenticated;
 			if (ServerSecurityContext.Current != null)
 				authResult = context.AuthState;
 
 			responseHeaders = new TransportHeaders();
-			if (authResult == AuthenticationStates.Success)
+			if (authResult == AuthenticationStates.Authenticated)
 			{
-				responseHeaders["AuthStateHeader"] = AuthenticationStates.Success;
+				responseHeaders["AuthStateHeader"] = AuthenticationStates.Authenticated;
 				responseHeaders["SID_Header"] = ServerSecurityContext.Current.SessionID;
 				responseHeaders["RolesHeader"] = ServerSecurityContext.Current.Roles;
 			}
@@ -147,15 +147,15 @@ namespace RemotingExample.Security
 					break;
 				}
 			}
-			if (userNode==null) return AuthenticationStates.Failed;
+			if (userNode==null) return AuthenticationStates.NotAuthenticated;
 
 			// check the password
 			string pass=userNode.Attributes["password"].Value;
-			if (pass!=password) return AuthenticationStates.Failed;
+			if (pass!=password) return AuthenticationStates.NotAuthenticated;
 
 			// retirve the roles for this user
 			roles = userNode.Attributes["roles"].Value;
-			return AuthenticationStates.Success;
+			return AuthenticationStates.Authenticated;
 		}
 
 		#region IServerChannelSink Members
