@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Runtime.Remoting;
+using System.Threading;
+using System.Threading.Tasks;
 using RemotingExample.BusinessFacade;
 using RemotingExample.Security;
 using Xunit;
@@ -17,6 +19,18 @@ namespace RemotingExample.Tests
                 // The client side as Global.Application_Start loads it.
                 RemotingConfiguration.Configure(Path.Combine(Program.Root, "003_WebCl", "src", "RemotingExample", "WebCl", "Web.config"));
                 var system = new SomeSystem();
+
+                // Users who log in at the same time, the first ones too, each keep their session on both sides.
+                int kept = 0;
+                Parallel.For(0, 100, i =>
+                {
+                    var user = new ClientSecurityContext("guest", "guest123");
+                    system.GetUserData();
+                    system.GetUserData();
+                    if (SecurityContextContainer.GetInstance()[user.SessionID] == user)
+                        Interlocked.Increment(ref kept);
+                });
+                Assert.Equal(100, kept);
 
                 var admin = new ClientSecurityContext("admin", "admin123");
                 system.GetUserData();
@@ -43,6 +57,17 @@ namespace RemotingExample.Tests
                 system.GetUserData();
                 Assert.True(guest.User.IsInRole("user"));
                 Assert.False(guest.User.IsInRole("admin"));
+
+                // An asynchronous call signs in, then sends the session id, as a synchronous one does.
+                var asyncGuest = new ClientSecurityContext("guest", "guest123");
+                Func<string> getUserData = system.GetUserData;
+                Assert.Equal("Name", getUserData.EndInvoke(getUserData.BeginInvoke(null, null)));
+                Assert.Equal(AuthenticationStates.Authenticated, asyncGuest.AuthState);
+                Assert.Equal("Name", getUserData.EndInvoke(getUserData.BeginInvoke(null, null)));
+
+                // A call with neither a session nor a login is refused.
+                ClientSecurityContext.Current = null;
+                Assert.ThrowsAny<Exception>(() => system.DoAdminWork("anonymous message"));
 
                 Assert.Equal(0, server.PressEnter());
             }

@@ -67,6 +67,9 @@ namespace RemotingExample.Security
 						// the client is not authenticated
 						throw new SecurityException("Authentication failed");
 				}
+				else
+					// the client sent neither a session id nor a login and password
+					throw new SecurityException("Authentication failed");
 			}
 			else
 			{
@@ -107,7 +110,8 @@ namespace RemotingExample.Security
 			if (ServerSecurityContext.Current != null)
 				authResult = context.AuthState;
 
-			responseHeaders = new TransportHeaders();
+			if (responseHeaders == null)
+				responseHeaders = new TransportHeaders();
 			if (authResult == AuthenticationStates.Authenticated)
 			{
 				responseHeaders["AuthStateHeader"] = AuthenticationStates.Authenticated;

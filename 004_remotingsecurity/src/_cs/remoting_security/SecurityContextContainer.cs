@@ -21,8 +21,11 @@ namespace RemotingExample.Security
 		
 		public static SecurityContextContainer GetInstance()
 		{
-			if(instance==null)
-				instance=new SecurityContextContainer();
+			lock(typeof(SecurityContextContainer))
+			{
+				if(instance==null)
+					instance=new SecurityContextContainer();
+			}
 			return instance;
 		}
 
@@ -31,9 +34,10 @@ namespace RemotingExample.Security
 		private SecurityContextContainer()
 		{
 			
-			contextsTable=new Hashtable();
+			contextsTable=Hashtable.Synchronized(new Hashtable());
 			
 			_cleanupThread=new Thread(new ThreadStart(CleanupThread));
+			_cleanupThread.IsBackground=true;
 			_cleanupThread.Start();
 			
 		}
@@ -62,11 +66,14 @@ namespace RemotingExample.Security
 	
 				//Dispose any items in contexts container.
 				ISecurityContext isc;
-				foreach(DictionaryEntry de in this)
+				lock(SyncRoot)
 				{
-					isc=(ISecurityContext)de.Value;
-					isc.Dispose();
-					isc=null;
+					foreach(DictionaryEntry de in this)
+					{
+						isc=(ISecurityContext)de.Value;
+						isc.Dispose();
+						isc=null;
+					}
 				}
 				GC.Collect();
 			}
@@ -79,12 +86,15 @@ namespace RemotingExample.Security
 			DateTime now=DateTime.Now;
 			ISecurityContext isc;
 			TimeSpan ts;
-			foreach(DictionaryEntry de in this)
+			lock(SyncRoot)
 			{
-				isc=(ISecurityContext)de.Value;
-				ts=now-isc.LastActivity;
-				if(ts.Minutes>=sessionTimeOut)
-					return isc;
+				foreach(DictionaryEntry de in this)
+				{
+					isc=(ISecurityContext)de.Value;
+					ts=now-isc.LastActivity;
+					if(ts.Minutes>=sessionTimeOut)
+						return isc;
+				}
 			}
 			return null;
 		}
@@ -157,7 +167,7 @@ namespace RemotingExample.Security
 			throw new NotImplementedException("CopyTo Not implemented");
 		}	
 	
-		public object SyncRoot{get{return this;}}
+		public object SyncRoot{get{return contextsTable.SyncRoot;}}
 		#endregion
 		
 		#region Implementation of ICollection extensions

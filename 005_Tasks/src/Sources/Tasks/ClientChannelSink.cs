@@ -105,13 +105,40 @@ namespace RemotingExample.Security
         public void AsyncProcessRequest(IClientChannelSinkStack sinkStack, IMessage msg, 
 			ITransportHeaders headers, Stream stream)
 		{
-			sinkStack.Push(this, null);
+			//Get security context from Call Context and set the headers as ProcessMessage does
+			ClientSecurityContext context = ClientSecurityContext.Current;
+			if (context != null)
+			{
+				if (context.AuthState == AuthenticationStates.Authenticated)
+					headers["SID_Header"] = context.SessionID;
+				else
+				{
+					headers["UserNameHeader"] = context.Login;
+					headers["PasswordHeader"] = context.Password;
+					context.ClearPassword();
+				}
+			}
+			//The response may come on another thread: hand the context on to AsyncProcessResponse
+			sinkStack.Push(this, context);
 			_nextSink.AsyncProcessRequest(sinkStack, msg, headers, stream);
 		}
 
 		public void AsyncProcessResponse(IClientResponseChannelSinkStack sinkStack, 
 			Object state, ITransportHeaders headers, Stream stream)
 		{
+			//Sign-in successfull: update the context as ProcessMessage does
+			ClientSecurityContext context = (ClientSecurityContext)state;
+			string authStateHeader = (string)headers["AuthStateHeader"];
+			if ((authStateHeader != null)
+				&& ((AuthenticationStates)Enum.Parse(typeof(AuthenticationStates), authStateHeader, true) == AuthenticationStates.Authenticated)
+				&& (context.AuthState != AuthenticationStates.Authenticated))
+			{
+				string [] roles = headers["RolesHeader"].ToString().Split(',');
+				context.SetAuthState(AuthenticationStates.Authenticated);
+				context.SetPrincipal(new GenericPrincipal(new GenericIdentity(context.Login), roles));
+				context.SetSessionID(headers["SID_Header"].ToString());
+				SecurityContextContainer.GetInstance()[context.SessionID] = context;
+			}
 			sinkStack.AsyncProcessResponse(headers, stream);
 		}
 
