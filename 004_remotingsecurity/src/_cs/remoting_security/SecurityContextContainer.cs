@@ -37,7 +37,6 @@ namespace RemotingExample.Security
 			contextsTable=Hashtable.Synchronized(new Hashtable());
 			
 			_cleanupThread=new Thread(new ThreadStart(CleanupThread));
-			_cleanupThread.IsBackground=true;
 			_cleanupThread.Start();
 			
 		}
