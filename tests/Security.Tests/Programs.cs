@@ -39,13 +39,13 @@ namespace RemotingExample.Tests
 
         public static Program StartServer()
         {
-            string folder = Path.Combine(Root, "002_ConsoleServer", "src", "ConsoleServer", "ConsoleServer", "bin", Configuration, "net48");
+            string folder = Path.Combine(Root, "src", "RemotingExample", "ConsoleServer", "bin", Configuration, "net48");
             return new Program("mono", "ConsoleServer.exe", folder, "Server started!");
         }
 
         public static Program StartWebClient()
         {
-            return new Program("bash", Path.Combine(Root, "003_WebCl", "web.sh"), Root, "Web client at");
+            return new Program("bash", Path.Combine(Root, "web.sh"), Root, "Web client at");
         }
 
         public string Console

@@ -17,7 +17,7 @@ namespace RemotingExample.Tests
             using (var server = Program.StartServer())
             {
                 // The client side as Global.Application_Start loads it.
-                RemotingConfiguration.Configure(Path.Combine(Program.Root, "003_WebCl", "src", "RemotingExample", "WebCl", "Web.config"));
+                RemotingConfiguration.Configure(Path.Combine(Program.Root, "src", "RemotingExample", "WebCl", "Web.config"));
                 var system = new SomeSystem();
 
                 // Users who log in at the same time, the first ones too, each keep their session on both sides.
