@@ -37,14 +37,14 @@ namespace RemotingExample.Security
 			// the first call by the client the call will contain a session ID
 			// normally we would use the sessi9n if to retirieve the authentication token
 			// in this implementation we do not support session time out so why bother...
-			string sid = (string)requestHeaders["SID_Header"];
+			string sid = (string)requestHeaders[ChannelSinkHeaders.SID_HEADER];
 			ServerSecurityContext context=null;
 
 			if (sid == null)
 			{
 				// this is the first call by the client
-				string login = (string)requestHeaders["UserNameHeader"];
-				string password = (string)requestHeaders["PasswordHeader"];
+				string login = (string)requestHeaders[ChannelSinkHeaders.USER_NAME_HEADER];
+				string password = (string)requestHeaders[ChannelSinkHeaders.PASSWORD_HEADER];
 				AuthenticationStates authState = AuthenticationStates.NotAuthenticated;
 
 				// decide based on the username and the password
@@ -114,12 +114,12 @@ namespace RemotingExample.Security
 				responseHeaders = new TransportHeaders();
 			if (authResult == AuthenticationStates.Authenticated)
 			{
-				responseHeaders["AuthStateHeader"] = AuthenticationStates.Authenticated;
-				responseHeaders["SID_Header"] = ServerSecurityContext.Current.SessionID;
-				responseHeaders["RolesHeader"] = ServerSecurityContext.Current.Roles;
+				responseHeaders[ChannelSinkHeaders.AUTH_STATE_HEADER] = AuthenticationStates.Authenticated;
+				responseHeaders[ChannelSinkHeaders.SID_HEADER] = ServerSecurityContext.Current.SessionID;
+				responseHeaders[ChannelSinkHeaders.ROLES_HEADER] = ServerSecurityContext.Current.Roles;
 			}
 			else
-				responseHeaders["AuthStateHeader"] = authResult;
+				responseHeaders[ChannelSinkHeaders.AUTH_STATE_HEADER] = authResult;
 
 			// reset the current thread context so that the next thread that processes
 			// this gets a new context

@@ -49,15 +49,15 @@ namespace RemotingExample.Security
                         string sid = context.SessionID;
                         if((sid == null) || (sid.Length == 0))
                             throw new System.Security.SecurityException("SessionID must be set!");
-                        requestHeaders["SID_Header"] = context.SessionID;
+                        requestHeaders[ChannelSinkHeaders.SID_HEADER] = context.SessionID;
                         break;
                     }
                     default:
                     {
                         //SecurityContext is initialized with Username and password
                         //It was not authenticated yet.
-                        requestHeaders["UserNameHeader"] = context.Login;
-                        requestHeaders["PasswordHeader"] = context.Password;
+                        requestHeaders[ChannelSinkHeaders.USER_NAME_HEADER] = context.Login;
+                        requestHeaders[ChannelSinkHeaders.PASSWORD_HEADER] = context.Password;
                         context.ClearPassword();
                         break;
                     }
@@ -68,7 +68,7 @@ namespace RemotingExample.Security
 				requestStream, out responseHeaders, out responseStream);
 
             AuthenticationStates authState_ = AuthenticationStates.NotAuthenticated;
-            string authStateHeader = (string)responseHeaders["AuthStateHeader"];
+            string authStateHeader = (string)responseHeaders[ChannelSinkHeaders.AUTH_STATE_HEADER];
             if(authStateHeader != null)
                 authState_ = (AuthenticationStates)Enum.Parse(typeof(AuthenticationStates), authStateHeader, true);
             switch(authState_)
@@ -79,7 +79,7 @@ namespace RemotingExample.Security
                     {
                         //Sign-in successfull.
                         //Obtain sender's principal.
-                        string rolesString = responseHeaders["RolesHeader"].ToString();
+                        string rolesString = responseHeaders[ChannelSinkHeaders.ROLES_HEADER].ToString();
                         string [] roles = rolesString.Split(',');
                         IIdentity identity = new GenericIdentity(ClientSecurityContext.Current.Login);
                         IPrincipal principal = new GenericPrincipal(identity, roles);
@@ -87,7 +87,7 @@ namespace RemotingExample.Security
                         //Update context
                         context.SetAuthState(AuthenticationStates.Authenticated);
                         context.SetPrincipal(principal);
-                        context.SetSessionID(responseHeaders["SID_Header"].ToString());
+                        context.SetSessionID(responseHeaders[ChannelSinkHeaders.SID_HEADER].ToString());
 
                         //Add this context to SecurityContextContainer
                         SecurityContextContainer container = SecurityContextContainer.GetInstance();
@@ -110,11 +110,11 @@ namespace RemotingExample.Security
 			if (context != null)
 			{
 				if (context.AuthState == AuthenticationStates.Authenticated)
-					headers["SID_Header"] = context.SessionID;
+					headers[ChannelSinkHeaders.SID_HEADER] = context.SessionID;
 				else
 				{
-					headers["UserNameHeader"] = context.Login;
-					headers["PasswordHeader"] = context.Password;
+					headers[ChannelSinkHeaders.USER_NAME_HEADER] = context.Login;
+					headers[ChannelSinkHeaders.PASSWORD_HEADER] = context.Password;
 					context.ClearPassword();
 				}
 			}
@@ -128,15 +128,15 @@ namespace RemotingExample.Security
 		{
 			//Sign-in successfull: update the context as ProcessMessage does
 			ClientSecurityContext context = (ClientSecurityContext)state;
-			string authStateHeader = (string)headers["AuthStateHeader"];
+			string authStateHeader = (string)headers[ChannelSinkHeaders.AUTH_STATE_HEADER];
 			if ((authStateHeader != null)
 				&& ((AuthenticationStates)Enum.Parse(typeof(AuthenticationStates), authStateHeader, true) == AuthenticationStates.Authenticated)
 				&& (context.AuthState != AuthenticationStates.Authenticated))
 			{
-				string [] roles = headers["RolesHeader"].ToString().Split(',');
+				string [] roles = headers[ChannelSinkHeaders.ROLES_HEADER].ToString().Split(',');
 				context.SetAuthState(AuthenticationStates.Authenticated);
 				context.SetPrincipal(new GenericPrincipal(new GenericIdentity(context.Login), roles));
-				context.SetSessionID(headers["SID_Header"].ToString());
+				context.SetSessionID(headers[ChannelSinkHeaders.SID_HEADER].ToString());
 				SecurityContextContainer.GetInstance()[context.SessionID] = context;
 			}
 			sinkStack.AsyncProcessResponse(headers, stream);
