@@ -32,7 +32,7 @@ namespace RemotingExample.BusinessFacade
             SB.AppendFormat("User Login: {0}", ServerSecurityContext.Current.Login);
             SB.AppendFormat(Environment.NewLine);
 
-            SB.AppendFormat("User SessionID: {0}", ServerSecurityContext.Current.SessionID.ToString());
+            SB.AppendFormat("User SessionID: {0}", ServerSecurityContext.Current.SessionID);
             SB.AppendFormat(Environment.NewLine);
 
             SB.AppendFormat("User last activity: {0}", ServerSecurityContext.Current.LastActivity.ToString());

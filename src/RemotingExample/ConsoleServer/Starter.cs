@@ -13,13 +13,13 @@ namespace RemotingExample.ConsoleServer
         [MTAThread]
         static void Main(string[] args)
         {
-            Console.WriteLine(string.Format(".NET Version: " + Environment.Version));
+            Console.WriteLine(".NET Version: " + Environment.Version);
 
             //Load remoting service configuration from file
             RemotingConfiguration.Configure("ConsoleServer.exe.config");
             IChannel[] channels = ChannelServices.RegisteredChannels;
             foreach (IChannel channel in channels)
-                Console.WriteLine(string.Format(DateTime.Now + " :Remoting chanel {0} initialized", channel.ChannelName.ToString()));
+                Console.WriteLine(string.Format(DateTime.Now + " :Remoting chanel {0} initialized", channel.ChannelName));
 
             Console.WriteLine(DateTime.Now + " :Server started!");
 

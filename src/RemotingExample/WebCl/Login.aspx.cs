@@ -62,14 +62,13 @@ namespace RemotingExample.WebCl
 		{
 			if (IsValid)
 			{
-				string ip;
 				ClientSecurityContext ssc = new ClientSecurityContext(tbName.Text, tbPassword.Text);
 
 				try
 				{
 					SomeSystem ss = new SomeSystem();
 					
-					ip = ss.GetUserData();
+					ss.GetUserData();
 				}
 				catch(System.Security.SecurityException ex)
 				{
@@ -77,10 +76,10 @@ namespace RemotingExample.WebCl
 					return;
 				}
 
-				SetAuthTiket(tbName.Text, ssc.SessionID);
+				SetAuthTicket(tbName.Text, ssc.SessionID);
 			}
 		}
-		private void SetAuthTiket(string name, string SID)
+		private void SetAuthTicket(string name, string SID)
 		{
 			FormsAuthenticationTicket authTicket;
 
@@ -88,7 +87,7 @@ namespace RemotingExample.WebCl
 				1, //version
 				name, // user name
 				System.DateTime.Now, 			
-				System.DateTime.Now.AddMinutes( (double)SecurityContextContainer.GetInstance().SessionTimeOut ),												
+				System.DateTime.Now.AddMinutes( SecurityContextContainer.GetInstance().SessionTimeOut ),												
 				false,
 				SID);
 

@@ -27,11 +27,11 @@ namespace RemotingExample.Security
 
 		public IServerChannelSink CreateSink(IChannelReceiver channel)
 		{
-			IServerChannelSink previousSink=null;
+			IServerChannelSink nextSink=null;
 			if (_next!=null)
-				previousSink=_next.CreateSink(channel);
+				nextSink=_next.CreateSink(channel);
 
-			return new ServerChannelSink(previousSink);
+			return new ServerChannelSink(nextSink);
 		}
 	}
 }

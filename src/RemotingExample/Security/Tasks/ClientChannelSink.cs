@@ -67,11 +67,11 @@ namespace RemotingExample.Security
             _nextSink.ProcessMessage(msg, requestHeaders, 
 				requestStream, out responseHeaders, out responseStream);
 
-            AuthenticationStates authState_ = AuthenticationStates.NotAuthenticated;
+            AuthenticationStates responseAuthState = AuthenticationStates.NotAuthenticated;
             string authStateHeader = (string)responseHeaders[ChannelSinkHeaders.AUTH_STATE_HEADER];
             if(authStateHeader != null)
-                authState_ = (AuthenticationStates)Enum.Parse(typeof(AuthenticationStates), authStateHeader, true);
-            switch(authState_)
+                responseAuthState = (AuthenticationStates)Enum.Parse(typeof(AuthenticationStates), authStateHeader, true);
+            switch(responseAuthState)
             {
                 case AuthenticationStates.Authenticated :
                 {

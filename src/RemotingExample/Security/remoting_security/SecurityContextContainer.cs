@@ -131,10 +131,7 @@ namespace RemotingExample.Security
 		{
 			get
 			{
-				object key2=contextsTable[key];
-				if(key2==null)
-					return null;
-				return (ISecurityContext)key2;
+				return (ISecurityContext)contextsTable[key];
 				
 			}
 			set
@@ -147,10 +144,7 @@ namespace RemotingExample.Security
 		{
 			get
 			{
-				object key2=contextsTable[index];
-				if(key2==null)
-					return null;
-				return (ISecurityContext)key2;
+				return (ISecurityContext)contextsTable[index];
 				
 			}
 			set
