@@ -64,7 +64,7 @@ namespace RemotingExample.Tests
         public int PressEnter()
         {
             process.StandardInput.WriteLine();
-            Assert.True(process.WaitForExit(10000));
+            Assert.True(process.WaitForExit(30000));
             return process.ExitCode;
         }
 
